@@ -1,0 +1,12 @@
+/*
+ * Declares Destino, six request outcomes, where Sigue is first and so the enum's default value.
+ */
+using System.Security.Principal;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+using SysTimer = System.Windows.Forms.Timer;
+
+namespace SoporteDraleVo;
+
+enum Destino { Sigue, Aprobado, Rechazado, Vencido, Cerrado, Otro }
