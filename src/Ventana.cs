@@ -4,6 +4,8 @@
  */
 using System;
 using System.Configuration;
+using System.Diagnostics;
+using System.Linq;
 using System.Net.Http;
 using System.Security.Principal;
 using System.Text;
@@ -20,6 +22,7 @@ internal sealed class Ventana : Form
     internal readonly Label horario = new() { Dock = DockStyle.Top, AutoSize = true };
     internal readonly Label estado = new() { Dock = DockStyle.Top, AutoSize = true };
     internal readonly SysTimer reloj = new();
+    readonly TextBox salida = new() { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
     Horario h = new();
     long id;
 
@@ -32,15 +35,22 @@ internal sealed class Ventana : Form
         Height = 420;
         var pedir = new Button { Text = "Pedir soporte", AutoSize = true };
         pedir.Click += async (_, _) => await Pedir();
+        var probar = new Button { Text = "Probar conexión", AutoSize = true };
+        probar.Click += async (_, _) =>
+        {
+            salida.Text = "Probando la conexión...";
+            Resultado r = await Task.Run(() => Correr(Config("prueba"), Config("prueba_args"), int.Parse(Config("espera"))));
+            salida.Text = Veredicto(r) + "\r\n" + string.Join("\r\n", r.Lineas);
+        };
         var botones = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-        botones.Controls.Add(pedir);
+        botones.Controls.AddRange(new Control[] { pedir, probar });
         reloj.Interval = int.Parse(Config("intervalo")) * 1000;
         reloj.Tick += async (_, _) =>
         {
             Destino d = Estado(await Leer("pedido/" + id));
             if (EstadoPedido.Termino(d)) MessageBox.Show(EstadoPedido.Cuerpo(d), EstadoPedido.Titulo(d));
         };
-        Controls.AddRange(new Control[] { estado, horario, botones });
+        Controls.AddRange(new Control[] { salida, estado, horario, botones });
         Load += async (_, _) => MostrarHorario(await Leer("horario"));
     }
 
@@ -95,5 +105,39 @@ internal sealed class Ventana : Form
         estado.Text = (fin ? EstadoPedido.Corto(e.Destino) : "Estado del pedido: " + e.Destino) +
                       (e.SinRecargo ? "\nSin recargo." : "") + (e.Aviso == null ? "" : "\n" + e.Aviso);
         return e.Destino;
+    }
+
+    // Corre la prueba de conectividad; si pasa de la espera (en segundos), la mata.
+    internal static Resultado Correr(string programa, string argumentos, int espera)
+    {
+        var r = new Resultado { Resumen = new() };
+        try
+        {
+            using var p = new Process { StartInfo = new ProcessStartInfo(programa, argumentos)
+                { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true } };
+            p.OutputDataReceived += (_, e) =>
+            {
+                if (e.Data == null) return;
+                r.Lineas.Add(e.Data);
+                int i = e.Data.IndexOf('=');
+                if (i > 0) r.Resumen[e.Data.Substring(0, i)] = e.Data.Substring(i + 1);
+            };
+            p.Start();
+            p.BeginOutputReadLine();
+            if (!p.WaitForExit(espera * 1000)) { p.Kill(); r.Tiempo = true; }
+            p.WaitForExit();
+            r.Codigo = p.ExitCode;
+        }
+        catch (Exception e) { r.Falla = e.Message; }
+        return r;
+    }
+
+    internal static string Veredicto(Resultado r)
+    {
+        if (r.Ok) return "Listo para el soporte remoto.";
+        if (r.Tiempo) return "La prueba tardó demasiado.";
+        if (r.Falla != null) return "No se pudo correr la prueba: " + r.Falla;
+        string malos = string.Join(" y ", new[] { "tailscale", "ssh" }.Where(k => r.Val(k) != "1"));
+        return malos == "" ? "La prueba terminó con el código " + r.Codigo + "." : "No responde: " + malos + ".";
     }
 }

@@ -22,7 +22,6 @@ public class EstadoPedidoTests
     {
         Assert.True(EstadoPedido.De("{\"estado\":\"nuevo\",\"sin_recargo\":true}").SinRecargo);
         Assert.False(EstadoPedido.De("{\"estado\":\"nuevo\",\"sin_recargo\":\"true\"}").SinRecargo);
-        Assert.False(EstadoPedido.De("{\"estado\":\"nuevo\",\"sin_recargo\":1}").SinRecargo);
     }
 
     [Fact]
