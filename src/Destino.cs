@@ -2,9 +2,6 @@
  * Declares Destino, six request outcomes, where Sigue is first and so the enum's default value.
  */
 global using SysTimer = System.Windows.Forms.Timer;
-using System.Security.Principal;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace SoporteDraleVo;
 

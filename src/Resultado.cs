@@ -3,10 +3,6 @@
  * lines and a key/value summary, which Ok combines into one pass/fail answer.
  */
 using System.Collections.Generic;
-using System.Net.Http;
-using System.Security.Principal;
-using System.Text.Json;
-using System.Windows.Forms;
 
 namespace SoporteDraleVo;
 
